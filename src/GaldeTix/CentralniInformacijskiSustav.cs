@@ -66,7 +66,7 @@ namespace GaldeTix
             }
             catch (WebException ex)
             {
-                odgovor = "error:" + ex.Message.ToString();
+                odgovor = "error:" + ex.Message;
             }
 
             Hub_Token = "";
@@ -84,7 +84,7 @@ namespace GaldeTix
                             {
                                 if (!(t.Contains("access_token")))
                                 {
-                                    Hub_Token = t.Substring(1, t.Length - 2).ToString();
+                                    Hub_Token = t.Substring(1, t.Length - 2);
                                 }
                             }
                         }
@@ -174,7 +174,7 @@ namespace GaldeTix
             catch (WebException ex)
             {
               
-                odgovor = ex.Message.ToString();
+                odgovor = ex.Message;
 
                 var httpWebResponse = (HttpWebResponse)ex.Response;
                 if (httpWebResponse != null)
@@ -189,7 +189,7 @@ namespace GaldeTix
                 }
                 if (Hub_HttpResponse == "BadRequest")
                 {
-                    odgovor = ex.Message.ToString();
+                    odgovor = ex.Message;
                 }
             }
 
@@ -211,7 +211,7 @@ namespace GaldeTix
                         {
                             if (!(oc.Contains("operationCode")))
                             {
-                                Hub_OperationCode = oc.Replace("\"", "").Replace("}", "").ToString() == null ? "" : oc.Replace("\"", "").Replace("}", "").ToString();
+                                Hub_OperationCode = oc.Replace("\"", "").Replace("}", "");
                             }
                         }
                     }
@@ -222,7 +222,7 @@ namespace GaldeTix
                         {
                             if (!(i.Contains("information")))
                             {
-                                Hub_Information = i.Replace("\"", "").Replace("}", "").ToString() == null ? "" : i.Replace("\"", "").Replace("}", "").ToString();
+                                Hub_Information = i.Replace("\"", "").Replace("}", "");
                             }
                         }
                     }
@@ -233,7 +233,7 @@ namespace GaldeTix
                         {
                             if (!(s.Contains("state")))
                             {
-                                Hub_State = s.Replace("\"", "").Replace("}", "").ToString() == null ? "" : s.Replace("\"", "").Replace("}", "").ToString();
+                                Hub_State = s.Replace("\"", "").Replace("}", "");
 
                             }
                         }
@@ -245,7 +245,7 @@ namespace GaldeTix
                         {
                             if (!(w.Contains("warning")))
                             {
-                                Hub_Warning = w.Replace("\"", "").Replace("}", "").ToString() == null ? "" : w.Replace("\"", "").Replace("}", "").ToString();
+                                Hub_Warning = w.Replace("\"", "").Replace("}", "");
                             }
                         }
                     }
@@ -256,7 +256,7 @@ namespace GaldeTix
                         {
                             if (!(a.Contains("alertId")))
                             {
-                                Hub_AlertId = a.Replace("\"", "").Replace("}", "").ToString() == null ? "" : a.Replace("\"", "").Replace("}", "").ToString();
+                                Hub_AlertId = a.Replace("\"", "").Replace("}", "");
                             }
                         }
                     }
