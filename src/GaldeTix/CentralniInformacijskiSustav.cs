@@ -148,8 +148,7 @@ namespace GaldeTix
 
                     if (InDev_RequestMethod == "POST" || InDev_RequestMethod == "PUT" || InDev_RequestMethod == "PATCH")
                     {
-                        var jsonBodyData = InDev_JsonBodyData;
-                        var dataJson = Encoding.ASCII.GetBytes(jsonBodyData);
+                        var dataJson = Encoding.ASCII.GetBytes(InDev_JsonBodyData);
                         httpWebRequest.ContentType = "application/json";
                         httpWebRequest.ContentLength = dataJson.Length;
                         using (var streamJson = httpWebRequest.GetRequestStream())
@@ -193,7 +192,6 @@ namespace GaldeTix
                 }
             }
 
-            Hub_HttpResponse = Hub_HttpResponse; 
             Hub_OperationCode = "";
             Hub_Information = "";
             Hub_State = "";
