@@ -79,8 +79,8 @@ namespace GaldeTix
                     {
                         if (x.Contains("access_token"))
                         {
-                            List<string> token = x.Split(':').ToList();
-                            foreach (string t in token)
+                            List<string> tokenRes = x.Split(':').ToList();
+                            foreach (string t in tokenRes)
                             {
                                 if (!(t.Contains("access_token")))
                                 {
@@ -204,8 +204,8 @@ namespace GaldeTix
                 {
                     if (x.Contains("operationCode"))
                     {
-                        List<string> operationCode = x.Split(':').ToList();
-                        foreach (string oc in operationCode)
+                        List<string> operationCodeRes = x.Split(':').ToList();
+                        foreach (string oc in operationCodeRes)
                         {
                             if (!(oc.Contains("operationCode")))
                             {
